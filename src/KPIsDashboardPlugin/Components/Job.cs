@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using Grasshopper.Kernel.Parameters;
+using System.Windows.Forms;
+using Grasshopper.Kernel.Special;
+using System.Reflection;
+using System.IO;
+
+
+namespace KPIsDashboardPlugin.Components
+{
+    /// <summary>
+    /// Emits a job with its hours and an hourly wage that is either custom or taken from the
+    /// database.
+    /// </summary>
+    public class Job : GH_Component, IGH_VariableParameterComponent
+    {
+
+        public bool Show = false;
+        private string imgDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Images/Icons");
+
+        // Mandatory params
+        public int mandatoryParam = 2;
+
+        // Values to be used for the optional parameters
+        private readonly (string Name, string NickName, string Description)[] _optionalParams =
+        {
+            ("Hourly wage", "Wage", "Hourly wage the selected job costs"),
+        };
+
+        // Single fetch cache — avoids repeated API calls during scrubbing
+        private string _lastFetchedName = null;
+        private KPIplugin.SingleJob _lastFetchedData = null;
+
+        /// <summary>
+        /// Initializes a new instance of the Job class.
+        /// </summary>
+        public Job()
+          : base("Job", "Job",
+              "Select a Job",
+              "KPI", "Item")
+        {
+        }
+
+        /// <summary>
+        /// Provides an Icon for the component.
+        /// </summary>
+        protected override System.Drawing.Bitmap Icon
+        {
+            get
+            {
+                // fetch image from directory
+                string imgPath = Path.Combine(imgDir, "Job.png");
+                return new System.Drawing.Bitmap(imgPath);
+            }
+        }
+
+        /// <summary>
+        /// Gets the unique ID for this component. Do not change this ID after release.
+        /// </summary>
+        public override Guid ComponentGuid
+        {
+            get { return new Guid("4b0323fd-e371-4655-b761-f207bbeed8ba"); }
+        }
+
+        /// <summary>
+        /// Registers all the input parameters for this component.
+        /// </summary>
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddGenericParameter("Job", "Job", "A job used during production", GH_ParamAccess.item);
+            pManager.AddNumberParameter("Hours worked", "Hours", "Amount of time the selected job required", GH_ParamAccess.item);
+        }
+
+        private void RefreshValueList(GH_ValueList valueList, List<string> dbNames)
+        {
+            // Restores the previously selected job if it is still in the database, otherwise
+            // selects "None" at index 0.
+            string previousSelection = valueList.SelectedItems?.FirstOrDefault()?.Name ?? string.Empty;
+            valueList.ListItems.Clear();
+            // "None" is always the first entry with an empty value, giving a valid fallback index.
+            valueList.ListItems.Add(new GH_ValueListItem("None", ""));
+            foreach (string name in dbNames.OrderBy(n => n))
+                valueList.ListItems.Add(new GH_ValueListItem(name, "\"" + name + "\""));
+            var toSelect = valueList.ListItems.FirstOrDefault(i => i.Name == previousSelection);
+            if (toSelect != null) toSelect.Selected = true;
+            else valueList.ListItems[0].Selected = true;
+            valueList.ExpireSolution(true);
+        }
+
+        public override void DocumentContextChanged(GH_Document document, GH_DocumentContext context)
+        {
+            base.DocumentContextChanged(document, context);
+            if (context == GH_DocumentContext.Unloaded)
+            {
+                var vr = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
+                if (vr != null) RefreshValueList(vr, KPIplugin.APIConnection.Instance.GetJobNames());
+            }
+        }
+
+        public override void AddedToDocument(GH_Document document)
+        {
+            base.AddedToDocument(document);
+            int distance = 370;
+
+            var iparam1 = Params.Input[0];
+            // Creates a default source only when nothing is connected, so existing wiring is kept.
+            if (iparam1.Sources.Count == 0)
+            {
+                var vSources = new GH_ValueList();
+                vSources.CreateAttributes();
+                vSources.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y - 22f);
+                document.AddObject(vSources, false);
+                iparam1.AddSource(vSources);
+
+                var vr1 = iparam1.Sources.OfType<GH_ValueList>().FirstOrDefault();
+                if (vr1 != null) RefreshValueList(vr1, KPIplugin.APIConnection.Instance.GetJobNames());
+            }
+
+            var iparam2 = Params.Input[1];
+            if (iparam2.Sources.Count == 0)
+            {
+                var vDefaultValue = new GH_NumberSlider();
+                vDefaultValue.CreateAttributes();
+                // Default hours slider ranges from 0 to 100 in steps of 0.1, starting at 10.
+                vDefaultValue.Slider.Minimum = 0;
+                vDefaultValue.Slider.Maximum = 100;
+                vDefaultValue.SetSliderValue(10);
+                vDefaultValue.Slider.DecimalPlaces = 1;
+                vDefaultValue.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y);
+                document.AddObject(vDefaultValue, false);
+                iparam2.AddSource(vDefaultValue);
+            }
+        }
+
+        public IGH_Param CreateParameter(GH_ParameterSide side, int index)
+        {
+            var newParameter = new Param_Number()
+            {
+                Name = _optionalParams[index].Name,
+                NickName = _optionalParams[index].NickName,
+                Description = _optionalParams[index].Description,
+                Access = GH_ParamAccess.item,
+                Optional = true
+            };
+            return newParameter;
+        }
+
+        protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Show Custom Options", Menu_Show_Clicked, true, Show);
+        }
+
+        private void Menu_Show_Clicked(object sender, EventArgs e)
+        {
+            Show = !Show;
+            VariableParameterMaintenance();
+            Params.OnParametersChanged();
+            ExpireSolution(true);
+        }
+
+        public bool DestroyParameter(GH_ParameterSide side, int index) { return true; }
+        public bool CanInsertParameter(GH_ParameterSide side, int index) { return false; }
+        public bool CanRemoveParameter(GH_ParameterSide side, int index) { return false; }
+
+        public void VariableParameterMaintenance()
+        {
+            int requiredParams = mandatoryParam + _optionalParams.Length;
+            if (Show)
+            {
+                // Skips re-adding when the optional input is already present, for example after
+                // loading a file.
+                if (Params.Input.Count == requiredParams) return;
+                for (int i = 0; i < _optionalParams.Length; i++)
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+            }
+            else
+            {
+                if (Params.Input.Count != requiredParams) return;
+                // Iterates from the end so earlier removals do not shift the remaining indices.
+                for (int i = requiredParams - 1; i >= mandatoryParam; i--)
+                {
+                    // Wires are dropped before the parameter is unregistered.
+                    Params.Input[i].Sources.Clear();
+                    Params.UnregisterInputParameter(Params.Input[i]);
+                }
+            }
+        }
+
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetBoolean("Show", Show);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            // Older files without the key keep custom options hidden.
+            Show = reader.ItemExists("Show") && reader.GetBoolean("Show");
+            return base.Read(reader);
+        }
+
+        /// <summary>
+        /// Registers all the output parameters for this component.
+        /// </summary>
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddGenericParameter("Job Created", "Job", "A job created by the project", GH_ParamAccess.item);
+        }
+
+        /// <summary>
+        /// This is the method that actually does the work.
+        /// </summary>
+        /// <param name="DA">The DA object is used to retrieve from inputs and store in outputs.</param>
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            string jobName = "";
+            double hours = 0;
+            double? wage = null;
+
+            if (!DA.GetData(0, ref jobName)) { return; }
+            // "None" is the placeholder entry and ends the solve without output or warning.
+            if (jobName == "None") { return; }
+            if (!DA.GetData(1, ref hours)) { return; }
+            // The wage input exists only while Show is true; otherwise wage stays null and the
+            // database value is used.
+            if (Show) DA.GetData(2, ref wage);
+
+            if (string.IsNullOrEmpty(jobName))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No job selected.");
+                return;
+            }
+
+            var job = new KPIplugin.SingleJob { Name = jobName, WorkHours = hours, HourlyWage = wage };
+
+            // The database is queried only when the job name changes; edits to hours or wage reuse
+            // the cached record.
+            if (jobName != _lastFetchedName)
+            {
+                // The name is cached before the null check, so a job not found is not looked up
+                // again until the name changes.
+                _lastFetchedName = jobName;
+                _lastFetchedData = KPIplugin.APIConnection.Instance.GetJobDataByName(job);
+
+                if (_lastFetchedData == null)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Vehicle '" + jobName + "' not found in database, skipping");
+                    return;
+                }
+
+                // Unlike the connection path the object is kept, and only the wage gets the
+                // database fallback when no custom wage is set.
+                job.HourlyWage = wage ?? _lastFetchedData.HourlyWage;
+            }
+            else
+            {
+                job.WorkHours = hours;
+                // A custom wage wins, otherwise the cached database wage is used.
+                job.HourlyWage = wage ?? _lastFetchedData.HourlyWage;
+            }
+
+            DA.SetData(0, job);
+        }
+    }
+}
