@@ -167,11 +167,10 @@ namespace KPIsDashboardPlugin
         public APIConnection() {}
 
         /// <summary>
-        /// The instance is built eagerly and handed to Lazy, so Lazy only wraps a ready-made
-        /// object.
+        /// Lazy builds the instance on the first use of Instance, and only once.
         /// </summary>
         private static readonly Lazy<APIConnection> lazy =
-            new Lazy<APIConnection>(new APIConnection());
+            new Lazy<APIConnection>(() => new APIConnection());
 
     }
 }

@@ -4,7 +4,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Parameters;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Types;
 
 using System.Linq;
 using System.Net.Http;

@@ -30,7 +30,7 @@ namespace KPIsDashboardPlugin.Components
 
         // Single fetch cache — avoids repeated API calls during scrubbing
         private string _lastFetchedName = null;
-        private KPIplugin.SingleConnection _lastFetchedData = null;
+        private KPIsDashboardPlugin.SingleConnection _lastFetchedData = null;
 
         /// <summary>
         /// Initializes a new instance of the Connection class.
@@ -98,7 +98,7 @@ namespace KPIsDashboardPlugin.Components
             {
                 var valueList = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
                 if (valueList != null)
-                    RefreshValueList(valueList, KPIplugin.APIConnection.Instance.GetConnectionNames());
+                    RefreshValueList(valueList, KPIsDashboardPlugin.APIConnection.Instance.GetConnectionNames());
             }
         }
 
@@ -121,7 +121,7 @@ namespace KPIsDashboardPlugin.Components
                 iparam1.AddSource(vSources);
 
                 var vr1 = iparam1.Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr1 != null) RefreshValueList(vr1, KPIplugin.APIConnection.Instance.GetConnectionNames());
+                if (vr1 != null) RefreshValueList(vr1, KPIsDashboardPlugin.APIConnection.Instance.GetConnectionNames());
             }
 
             var iparam2 = Params.Input[1];
@@ -246,14 +246,14 @@ namespace KPIsDashboardPlugin.Components
                 return;
             }
 
-            var connection = new KPIplugin.SingleConnection { Name = connName, Amount = connAmount, WeightFactor = weight };
+            var connection = new KPIsDashboardPlugin.SingleConnection { Name = connName, Amount = connAmount, WeightFactor = weight };
 
             // The database is only queried when the selected name changes; slider changes to the
             // amount or weight reuse the cached record.
             if (connName != _lastFetchedName)
             {
                 _lastFetchedName = connName;
-                _lastFetchedData = KPIplugin.APIConnection.Instance.GetConnectionDataByName(connection);
+                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetConnectionDataByName(connection);
 
                 // The name is cached before the lookup result is checked, so a missing connection
                 // is not re-queried on later solves with the same name.
@@ -265,7 +265,7 @@ namespace KPIsDashboardPlugin.Components
 
                 // Rebuilt so the weight falls back to the database value when no custom weight is
                 // given or the optional input is hidden.
-                connection = new KPIplugin.SingleConnection
+                connection = new KPIsDashboardPlugin.SingleConnection
                 {
                     Name = connName,
                     Amount = connAmount,

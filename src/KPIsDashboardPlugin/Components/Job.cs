@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
 using System.Windows.Forms;
 using Grasshopper.Kernel.Special;
@@ -33,7 +32,7 @@ namespace KPIsDashboardPlugin.Components
 
         // Single fetch cache — avoids repeated API calls during scrubbing
         private string _lastFetchedName = null;
-        private KPIplugin.SingleJob _lastFetchedData = null;
+        private KPIsDashboardPlugin.SingleJob _lastFetchedData = null;
 
         /// <summary>
         /// Initializes a new instance of the Job class.
@@ -97,7 +96,7 @@ namespace KPIsDashboardPlugin.Components
             if (context == GH_DocumentContext.Unloaded)
             {
                 var vr = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr != null) RefreshValueList(vr, KPIplugin.APIConnection.Instance.GetJobNames());
+                if (vr != null) RefreshValueList(vr, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
             }
         }
 
@@ -117,7 +116,7 @@ namespace KPIsDashboardPlugin.Components
                 iparam1.AddSource(vSources);
 
                 var vr1 = iparam1.Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr1 != null) RefreshValueList(vr1, KPIplugin.APIConnection.Instance.GetJobNames());
+                if (vr1 != null) RefreshValueList(vr1, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
             }
 
             var iparam2 = Params.Input[1];
@@ -235,7 +234,7 @@ namespace KPIsDashboardPlugin.Components
                 return;
             }
 
-            var job = new KPIplugin.SingleJob { Name = jobName, WorkHours = hours, HourlyWage = wage };
+            var job = new KPIsDashboardPlugin.SingleJob { Name = jobName, WorkHours = hours, HourlyWage = wage };
 
             // The database is queried only when the job name changes; edits to hours or wage reuse
             // the cached record.
@@ -244,7 +243,7 @@ namespace KPIsDashboardPlugin.Components
                 // The name is cached before the null check, so a job not found is not looked up
                 // again until the name changes.
                 _lastFetchedName = jobName;
-                _lastFetchedData = KPIplugin.APIConnection.Instance.GetJobDataByName(job);
+                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetJobDataByName(job);
 
                 if (_lastFetchedData == null)
                 {

@@ -5,11 +5,9 @@ using Microsoft.Extensions.Configuration;
 using KPIplugin;
 using System.Drawing;
 using System.IO;
-using Microsoft.Extensions.Configuration.UserSecrets;
 using Rhino;
 using System.Linq;
 using Rhino.Geometry;
-using Rhino.Collections;
 using System.Windows.Forms;
 using System.Reflection;
 
@@ -18,7 +16,7 @@ namespace KPIsDashboardPlugin.Components
     public class KPICalculationComponent : GH_Component
     {
 
-        public readonly KPIplugin.APIConnection databaseConnection = new KPIplugin.APIConnection();
+        public readonly KPIsDashboardPlugin.APIConnection databaseConnection = new KPIsDashboardPlugin.APIConnection();
         private string imgDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Images/Icons");
 
         public KPICalculationComponent() : base("KPI Calculation", "CalcKPI", "Calculates material sustainability KPIs", "KPI", "Calculate") { }

@@ -1,9 +1,7 @@
-using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI.Canvas.Interaction;
+using Grasshopper.GUI.Base;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
-using Grasshopper.Kernel.Types;
 using KPIplugin;
 using Rhino.Geometry;
 using System;
@@ -266,7 +264,7 @@ namespace KPIsDashboardPlugin.Items
         /// This cache lives only in memory per component instance and is not serialized.
         /// </summary>
         private string _lastFetchedName = null;
-        private KPIplugin.SingleMaterial _lastFetchedData = null;
+        private KPIsDashboardPlugin.SingleMaterial _lastFetchedData = null;
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -311,7 +309,7 @@ namespace KPIsDashboardPlugin.Items
                     DA.GetData(8, ref ecocostPerKg);
                     DA.GetData(9, ref emissionPerKg);
                 }
-                KPIplugin.SingleMaterial myMaterial = new KPIplugin.SingleMaterial
+                KPIsDashboardPlugin.SingleMaterial myMaterial = new KPIsDashboardPlugin.SingleMaterial
                 {
                      Name = materialName,
                      Breps = breps,

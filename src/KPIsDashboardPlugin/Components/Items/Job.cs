@@ -6,7 +6,6 @@ using System.Reflection;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
-using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
 namespace KPIsDashboardPlugin.Components.Items

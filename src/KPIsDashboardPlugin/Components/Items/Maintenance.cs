@@ -1,5 +1,4 @@
 using Grasshopper.Kernel;
-using KPIsDashboardPlugin.Components.Menu;
 using System;
 using System.Drawing;
 using System.IO;

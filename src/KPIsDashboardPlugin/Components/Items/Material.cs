@@ -1,10 +1,7 @@
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters.Hints;
 using Grasshopper.Kernel.Special;
-using KPIsDashboardPlugin.Components.Menu;
 using Rhino.Geometry;
-using Rhino.Render.ChangeQueue;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -44,7 +41,7 @@ namespace KPIsDashboardPlugin.Components.Items
         protected override int MandatoryParamCount => 5;
 
         // Inputs that only appear when Show is checked, index starts at end of MandatoryParamCount
-        protected override (string name, string nickname, string description)[] OptionalParams => new[]
+        protected override (string Label, string NickName, string Description)[] OptionalParams => new[]
         {
             ("Manual Weight",    "Weight",     "Material weight used in object. If left empty the weight will be calculated by multiplying the volume of input breps and database density value"),
             ("Cost per kg",      "Cost",       "Buy cost of selected material. If left empty the value from the database is used."),

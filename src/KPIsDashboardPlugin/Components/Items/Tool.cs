@@ -1,7 +1,6 @@
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using KPIsDashboardPlugin.Components.Menu;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
@@ -42,7 +41,7 @@ namespace KPIsDashboardPlugin.Components.Items
         protected override int MandatoryParamCount => 2;
 
         // Inputs that only appear when Show is checked, index starts at end of MandatoryParamCount
-        protected override (string name, string nickname, string description)[] OptionalParams => new[]
+        protected override (string Label, string NickName, string Description)[] OptionalParams => new[]
         {
             ("Price (€)", "Price",       "Purchase cost of the tool or machine in euros. If left empty the value from the database is used."),
             ("Max Current (Awp)", "MaxCurrent",  "Maximum current draw in amperes. If left empty the value from the database is used."),

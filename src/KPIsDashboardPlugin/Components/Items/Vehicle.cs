@@ -1,6 +1,5 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using KPIsDashboardPlugin.Components.Menu;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -39,7 +38,7 @@ namespace KPIsDashboardPlugin.Components.Items
         protected override int MandatoryParamCount => 2;
 
         // Inputs that only appear when Show is checked, index starts at end of MandatoryParamCount
-        protected override (string name, string nickname, string description)[] OptionalParams => new[]
+        protected override (string Label, string NickName, string Description)[] OptionalParams => new[]
         {
         ("Cost(per km)",  "Cost",  "Cost of driving a kilometer. If left empty the value from the database is used."),
         ("Emission(per km)",   "Emiss", "Emissions produced by driving a kilometer. If left empty the value from the database is used.")
