@@ -156,9 +156,11 @@ namespace KPIsDashboardPlugin
 
 
         /// <summary>
-        /// Every endpoint path is appended straight onto this base address.
+        /// Every endpoint path is appended straight onto this base address: the KPI_API_URL
+        /// setting (an environment variable), else the service's own address.
         /// </summary>
-        private readonly string url = "https://api.costdata.example";
+        private readonly string url =
+            new ConfigurationBuilder().AddEnvironmentVariables().Build()["KPI_API_URL"] ?? "https://api.costdata.example";
         /// <summary>
         /// One client is shared by every request made through the singleton.
         /// </summary>
