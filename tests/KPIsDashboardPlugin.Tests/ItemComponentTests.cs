@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using GH_IO.Serialization;
+using Grasshopper.Kernel;
+using KPIsDashboardPlugin.Components.Items;
+using Rhino.Geometry;
+using Xunit;
+using static KPIsDashboardPlugin.Tests.Host;
+
+namespace KPIsDashboardPlugin.Tests
+{
+    public class ItemComponentTests
+    {
+        public static TheoryData<Func<GH_Component>, string, string> Items => new TheoryData<Func<GH_Component>, string, string>
+        {
+            { () => new Material(), "None|Oak|Pine|Spruce",
+              "Name: Oak|Production Weight: 10 kg|Reused: 50 %|Recycled: 50 %|Density: 700 kg/m³|Cost: 2.5 €/kg|Disposal Cost: 0.1 €/kg|Ecocost: 0.25 €/kg|Emission: 0.45 kg CO₂/kg" },
+            { () => new Tool(), "None|Saw",
+              "Name: Saw|Hours Used: 10 h|Price: 350 €|Voltage: 230 V|Power: 1400 W|Depreciation: 5 years|Maintenance Costs/Year: 40 €|Hours of Operation/Year: 400 h|Capex: 0.2 €|Opex: 0.5 €" },
+            { () => new Job(), "None|Carpenter", "Name: Carpenter|Work Hours: 10 h|Hourly Wage: 38 €/h" },
+            { () => new Vehicle(), "None|Van", "Name: Van|Distance Driven: 10 km|Cost/km: 0.35 €/km|Emission/km: 0.21 kg CO₂/km" },
+            { () => new Connection(), "None|Glue|Screw", "Name: Glue|Amount: 5|Weight Factor: 0.2" },
+        };
+
+        // Placed, the component brings its dropdown of the service's names and its sliders; picked,
+        // it outputs the record filled from the service, whose overview lists the set fields.
+        [Theory, MemberData(nameof(Items))]
+        public void Placed_and_picked_it_outputs_the_record_from_the_service(Func<GH_Component> create, string names, string overview)
+        {
+            var doc = NewDocument();
+            var component = Place(doc, create());
+            if (component is Material) Set(component.Params.Input[0], Brep.CreateFromBox(new BoundingBox(0, 0, 0, 1000, 1000, 1000)));
+
+            Assert.Equal(names.Split('|'), Dropdown(component).ListItems.Select(i => i.Name));
+            Pick(component, overview.Split('|')[0].Substring(6));
+
+            Assert.Equal(overview.Replace("|", Environment.NewLine), Output(component).ToString());
+        }
+
+        [Fact]
+        public void Show_custom_options_adds_override_inputs_whose_values_win_and_removes_them()
+        {
+            var doc = NewDocument();
+            var vehicle = Place(doc, new Vehicle());
+            Pick(vehicle, "Van");
+
+            Click(vehicle, "Show Custom Options");
+            Set(vehicle.Params.Input[2], 0.8);
+            doc.NewSolution();
+            var record = (SingleVehicle)Output(vehicle);
+            Assert.Equal(new double?[] { 0.8, 0.21 }, new[] { record.CostPerKm, record.EmissionPerKm });
+
+            Click(vehicle, "Show Custom Options");
+            Assert.Equal(2, vehicle.Params.Input.Count);
+            Assert.Equal(0.35, ((SingleVehicle)Output(vehicle)).CostPerKm);
+        }
+
+        [Fact]
+        public void Client_fills_only_the_fields_still_null()
+        {
+            var tool = APIConnection.Instance.GetToolsAndMachinesByName(new SingleTool { Name = "Saw", Price = 500 });
+            Assert.Equal(new double?[] { 500, 230 }, new[] { tool.Price, tool.Voltage });
+        }
+
+        [Fact]
+        public void Write_then_read_restores_show_and_the_override_inputs()
+        {
+            var saved = new Material();
+            Click(saved, "Show Custom Options");
+            var chunk = new GH_LooseChunk();
+            saved.Write(chunk);
+
+            var reopened = new Material();
+            reopened.Read(chunk);
+
+            Assert.True(reopened.Show);
+            Assert.Equal(10, reopened.Params.Input.Count);
+        }
+
+        // The menu's Refresh and a document load both fetch the names again and keep the pick.
+        [Theory, InlineData(true), InlineData(false)]
+        public void Dropdown_fetches_the_names_again_and_keeps_the_pick(bool fromMenu)
+        {
+            var doc = NewDocument();
+            var job = Place(doc, new Job());
+            Pick(job, "Carpenter");
+
+            File.WriteAllText(DataFile, Data.Replace("\"Carpenter\": [38]", "\"Welder\": [41], \"Carpenter\": [38]"));
+            try
+            {
+                if (fromMenu) Click(Dropdown(job), "Refresh");
+                else doc.ChangeContext(GH_DocumentContext.Loaded);
+            }
+            finally { File.WriteAllText(DataFile, Data); }
+
+            Assert.Equal(new[] { "None", "Carpenter", "Welder" }, Dropdown(job).ListItems.Select(i => i.Name));
+            Assert.Equal("Carpenter", Dropdown(job).SelectedItems.Single().Name);
+        }
+
+        [Fact]
+        public void None_picked_warns_that_nothing_is_selected()
+        {
+            var doc = NewDocument();
+            var job = Place(doc, new Job());
+            doc.NewSolution();
+
+            Assert.Equal(new[] { "No job selected." }, job.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Null(Output(job));
+        }
+
+        [Fact]
+        public void Unknown_name_is_the_clients_error_on_the_component()
+        {
+            var doc = NewDocument();
+            var vehicle = Place(doc, new Vehicle());
+            vehicle.Params.Input[0].Sources.Clear();
+            Set(vehicle.Params.Input[0], "Truck");
+            doc.NewSolution();
+
+            Assert.Equal(new[] { "No vehicle found with name 'Truck'." }, vehicle.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+        }
+    }
+}
