@@ -41,8 +41,6 @@ namespace Grasshopper.Kernel
         public string Name { get; set; }
         public string NickName { get; set; }
         public string Description { get; set; }
-        public string Category { get; protected set; }
-        public string SubCategory { get; protected set; }
         public GH_Attributes Attributes { get; private set; }
         public virtual Guid ComponentGuid => GetType().GUID;
 
@@ -51,7 +49,6 @@ namespace Grasshopper.Kernel
         public Bitmap Icon_24x24 => Icon;
 
         public void CreateAttributes() => Attributes = new GH_Attributes();
-        public GH_Document OnPingDocument() => Document;
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
         public virtual bool AppendMenuItems(ToolStripDropDown menu) => false;
@@ -122,8 +119,6 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Param
     {
-        string Name { get; set; }
-        string NickName { get; set; }
         bool Optional { get; set; }
         IList<IGH_Param> Sources { get; }
         void AddSource(IGH_Param source);
@@ -286,8 +281,6 @@ namespace Grasshopper.Kernel
             Name = name;
             NickName = nickname;
             Description = description;
-            Category = category;
-            SubCategory = subCategory;
             Params = new GH_ComponentParamServer(this);
             RegisterInputParams(new GH_InputParamManager(this));
             RegisterOutputParams(new GH_OutputParamManager(this));
