@@ -14,12 +14,18 @@ namespace KPIsDashboardPlugin.Tests
 {
     public class CalculationTests
     {
+        static Components.Items.Maintenance PlaceMaintenance(GH_Document doc)
+        {
+            var maintenance = Place(doc, new Components.Items.Maintenance());
+            for (int i = 0; i < 4; i++) Set(maintenance.Params.Input[i], new[] { 10.0, 20, 5, 100 }[i]);
+            return maintenance;
+        }
+
         [Fact]
         public void Maintenance_sums_its_four_costs_and_gives_nothing_while_one_is_missing()
         {
             var doc = NewDocument();
-            var maintenance = Place(doc, new Components.Items.Maintenance());
-            for (int i = 0; i < 4; i++) Set(maintenance.Params.Input[i], new[] { 10.0, 20, 5, 100 }[i]);
+            var maintenance = PlaceMaintenance(doc);
             doc.NewSolution();
             Assert.Equal(135.0, Output(maintenance));
 
@@ -62,9 +68,7 @@ namespace KPIsDashboardPlugin.Tests
             PlaceItem<Tool>(doc, kpi, 2, "Saw", 20);
             PlaceItem<Job>(doc, kpi, 3, "Carpenter", 10);
             PlaceItem<Vehicle>(doc, kpi, 4, "Van", 100);
-            var maintenance = Place(doc, new Components.Items.Maintenance());
-            for (int i = 0; i < 4; i++) Set(maintenance.Params.Input[i], new[] { 10.0, 20, 5, 100 }[i]);
-            kpi.Params.Input[5].AddSource(maintenance.Params.Output[0]);
+            kpi.Params.Input[5].AddSource(PlaceMaintenance(doc).Params.Output[0]);
             doc.NewSolution();
 
             var expected = new[]
