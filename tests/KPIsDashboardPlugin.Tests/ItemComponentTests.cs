@@ -38,22 +38,27 @@ namespace KPIsDashboardPlugin.Tests
             Assert.Equal(overview.Replace("|", Environment.NewLine), Output(component).ToString());
         }
 
+        // An override given when the name is first fetched wins, and once removed the service's
+        // value is back.
         [Fact]
         public void Show_custom_options_adds_override_inputs_whose_values_win_and_removes_them()
         {
             var doc = NewDocument();
             var vehicle = Place(doc, new Vehicle());
-            Pick(vehicle, "Van");
-
+            var job = Place(doc, new Job());
             Click(vehicle, "Show Custom Options");
+            Click(job, "Show Custom Options");
             Set(vehicle.Params.Input[2], 0.8);
-            doc.NewSolution();
+            Set(job.Params.Input[2], 50.0);
+            Pick(vehicle, "Van");
+            Pick(job, "Carpenter");
             var record = (SingleVehicle)Output(vehicle);
-            Assert.Equal(new double?[] { 0.8, 0.21 }, new[] { record.CostPerKm, record.EmissionPerKm });
+            Assert.Equal(new double?[] { 0.8, 0.21, 50 }, new[] { record.CostPerKm, record.EmissionPerKm, ((SingleJob)Output(job)).HourlyWage });
 
             Click(vehicle, "Show Custom Options");
+            Click(job, "Show Custom Options");
             Assert.Equal(2, vehicle.Params.Input.Count);
-            Assert.Equal(0.35, ((SingleVehicle)Output(vehicle)).CostPerKm);
+            Assert.Equal(new double?[] { 0.35, 38 }, new[] { ((SingleVehicle)Output(vehicle)).CostPerKm, ((SingleJob)Output(job)).HourlyWage });
         }
 
         [Fact]
@@ -109,16 +114,26 @@ namespace KPIsDashboardPlugin.Tests
             Assert.Null(Output(job));
         }
 
+        // Solved again, an unknown name is still the client's error, and no record of the name
+        // fetched before it.
         [Fact]
         public void Unknown_name_is_the_clients_error_on_the_component()
         {
             var doc = NewDocument();
-            var vehicle = Place(doc, new Vehicle());
-            vehicle.Params.Input[0].Sources.Clear();
-            Set(vehicle.Params.Input[0], "Truck");
+            var components = new GH_Component[] { new Vehicle(), new Job(), new Components.Connection(), new Components.Job() };
+            foreach (var component in components) Place(doc, component);
+            Pick(components[0], "Van");
+            foreach (var component in components)
+            {
+                component.Params.Input[0].Sources.Clear();
+                Set(component.Params.Input[0], "Truck");
+            }
+            doc.NewSolution();
             doc.NewSolution();
 
-            Assert.Equal(new[] { "No vehicle found with name 'Truck'." }, vehicle.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(new[] { "vehicle", "job", "connection", "job" }.Select(kind => $"No {kind} found with name 'Truck'."),
+                components.Select(c => c.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single()));
+            Assert.All(components, c => Assert.Null(Output(c)));
         }
     }
 }

@@ -252,16 +252,18 @@ namespace KPIsDashboardPlugin.Components
             // amount or weight reuse the cached record.
             if (connName != _lastFetchedName)
             {
-                _lastFetchedName = connName;
-                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetConnectionDataByName(connection);
+                // A record of its own is filled, so the cache holds the database weight and not
+                // the custom one.
+                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetConnectionDataByName(new KPIsDashboardPlugin.SingleConnection { Name = connName });
 
-                // The name is cached before the lookup result is checked, so a missing connection
-                // is not re-queried on later solves with the same name.
                 if (_lastFetchedData == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Vehicle '" + connName + "' not found in database, skipping");
                     return;
                 }
+                // The name is cached only once the lookup succeeded, so a missing connection is
+                // re-queried on later solves with the same name.
+                _lastFetchedName = connName;
 
                 // Rebuilt so the weight falls back to the database value when no custom weight is
                 // given or the optional input is hidden.

@@ -240,16 +240,18 @@ namespace KPIsDashboardPlugin.Components
             // the cached record.
             if (jobName != _lastFetchedName)
             {
-                // The name is cached before the null check, so a job not found is not looked up
-                // again until the name changes.
-                _lastFetchedName = jobName;
-                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetJobDataByName(job);
+                // A record of its own is filled, so the cache holds the database wage and not the
+                // custom one.
+                _lastFetchedData = KPIsDashboardPlugin.APIConnection.Instance.GetJobDataByName(new KPIsDashboardPlugin.SingleJob { Name = jobName });
 
                 if (_lastFetchedData == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Vehicle '" + jobName + "' not found in database, skipping");
                     return;
                 }
+                // The name is cached only after the lookup succeeded, so a job not found is looked
+                // up again on the next solve.
+                _lastFetchedName = jobName;
 
                 // Unlike the connection path the object is kept, and only the wage gets the
                 // database fallback when no custom wage is set.

@@ -195,31 +195,31 @@ namespace KPIsDashboardPlugin.Components
             // failed lookup is retried on every solve.
             if (name != _lastFetchedName || _lastFetchedData == null)
             {
-                _lastFetchedName = name;
-                _lastFetchedData = APIConnection.Instance.GetToolsAndMachinesByName(result);
+                // A record of its own is filled, so the cache holds the database values and not
+                // the overrides.
+                _lastFetchedData = APIConnection.Instance.GetToolsAndMachinesByName(new SingleTool { Name = name });
 
                 if (_lastFetchedData == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Tool '{name}' not found in database, skipping");
                     return;
                 }
+                // Cached only after a lookup that did not throw, so a failed one is retried.
+                _lastFetchedName = name;
             }
 
-            else
-            {
-                // A given override takes precedence over the cached database value; null keeps the
-                // database value.
-                result.HoursUsed = hours;
-                result.Price = price ?? _lastFetchedData.Price;
-                result.MaxCurrentInAwp = maxC ?? _lastFetchedData.MaxCurrentInAwp;
-                result.Voltage = voltage ?? _lastFetchedData.Voltage;
-                result.PowerInWatt = watt ?? _lastFetchedData.PowerInWatt;
-                result.DepreciationInYears = depr ?? _lastFetchedData.DepreciationInYears;
-                result.MaintenanceCostsPerYear = maint ?? _lastFetchedData.MaintenanceCostsPerYear;
-                result.HoursOfOperationPerYear = ops ?? _lastFetchedData.HoursOfOperationPerYear;
-                result.Capex = cap ?? _lastFetchedData.Capex;
-                result.Opex = opx ?? _lastFetchedData.Opex;
-            }
+            // A given override takes precedence over the cached database value; null keeps the
+            // database value.
+            result.HoursUsed = hours;
+            result.Price = price ?? _lastFetchedData.Price;
+            result.MaxCurrentInAwp = maxC ?? _lastFetchedData.MaxCurrentInAwp;
+            result.Voltage = voltage ?? _lastFetchedData.Voltage;
+            result.PowerInWatt = watt ?? _lastFetchedData.PowerInWatt;
+            result.DepreciationInYears = depr ?? _lastFetchedData.DepreciationInYears;
+            result.MaintenanceCostsPerYear = maint ?? _lastFetchedData.MaintenanceCostsPerYear;
+            result.HoursOfOperationPerYear = ops ?? _lastFetchedData.HoursOfOperationPerYear;
+            result.Capex = cap ?? _lastFetchedData.Capex;
+            result.Opex = opx ?? _lastFetchedData.Opex;
 
             DA.SetData(0, result);
         }

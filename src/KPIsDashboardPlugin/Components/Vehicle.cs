@@ -236,24 +236,24 @@ namespace KPIsDashboardPlugin.Components
             // failed lookup is retried on every solve.
             if (name != _lastFetchedName || _lastFetchedData == null)
             {
-                _lastFetchedName = name;
-                _lastFetchedData = APIConnection.Instance.GetVehicleDataByName(result);
+                // A record of its own is filled, so the cache holds the database values and not
+                // the overrides.
+                _lastFetchedData = APIConnection.Instance.GetVehicleDataByName(new SingleVehicle { Name = name });
 
                 if (_lastFetchedData == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Vehicle '{name}' not found in database, skipping");
                     return;
                 }
+                // Cached only after a lookup that did not throw, so a failed one is retried.
+                _lastFetchedName = name;
             }
 
-            else
-            {
-                result.DistanceDriven = dist;
-                // A given override takes precedence over the cached database value; null keeps the
-                // database value.
-                result.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
-                result.EmissionPerKm = emiss ?? _lastFetchedData.EmissionPerKm;
-            }
+            result.DistanceDriven = dist;
+            // A given override takes precedence over the cached database value; null keeps the
+            // database value.
+            result.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
+            result.EmissionPerKm = emiss ?? _lastFetchedData.EmissionPerKm;
 
             DA.SetData(0, result);
         }

@@ -328,25 +328,25 @@ namespace KPIsDashboardPlugin.Items
                 // different name arrives, or until an earlier lookup returned null.
                 if ((materialName != _lastFetchedName) || _lastFetchedData == null)
                 {
-                    _lastFetchedName = materialName;
-                    _lastFetchedData = APIConnection.Instance.GetMaterialDataByName(myMaterial);
+                    // A record of its own is filled, so the cache holds the database values and
+                    // not the overrides.
+                    _lastFetchedData = APIConnection.Instance.GetMaterialDataByName(new KPIsDashboardPlugin.SingleMaterial { Name = materialName });
                     if (_lastFetchedData == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Vehicle '{materialName}' not found in database, skipping");
                         return;
                     }
+                    // Cached only after a lookup that did not throw, so a failed one is retried.
+                    _lastFetchedName = materialName;
                 }
-                else
-                {
-                    // Inputs from the optional override params take precedence, and the cached
-                    // database values fill in only when an override is null. Density always comes
-                    // from the database record.
-                    myMaterial.Density = _lastFetchedData.Density;
-                    myMaterial.EcocostPerKg = ecocostPerKg ?? _lastFetchedData.EcocostPerKg;
-                    myMaterial.EmissionPerKg = emissionPerKg ?? _lastFetchedData.EmissionPerKg;
-                    myMaterial.CostPerKg = costPerKg ?? _lastFetchedData.CostPerKg;
-                    myMaterial.DisposalCost = disposalCost ?? _lastFetchedData.DisposalCost;
-                }
+                // Inputs from the optional override params take precedence, and the cached
+                // database values fill in only when an override is null. Density always comes
+                // from the database record.
+                myMaterial.Density = _lastFetchedData.Density;
+                myMaterial.EcocostPerKg = ecocostPerKg ?? _lastFetchedData.EcocostPerKg;
+                myMaterial.EmissionPerKg = emissionPerKg ?? _lastFetchedData.EmissionPerKg;
+                myMaterial.CostPerKg = costPerKg ?? _lastFetchedData.CostPerKg;
+                myMaterial.DisposalCost = disposalCost ?? _lastFetchedData.DisposalCost;
 
                 // Output the custom object via the first output parameter
                 DA.SetData(0, myMaterial);

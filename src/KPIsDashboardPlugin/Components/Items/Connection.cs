@@ -23,7 +23,7 @@ namespace KPIsDashboardPlugin.Components.Items
     // Cache to avoid re-fetching all defaults on every solve
     string _lastFetchedName = null;
     /// <summary>
-    /// This holds the object that was output on the first fetch, and later solves read its
+    /// This holds the database record of the last fetched name, and every solve reads its
     /// WeightFactor.
     /// </summary>
     SingleConnection _lastFetchedData = null;
@@ -182,24 +182,23 @@ namespace KPIsDashboardPlugin.Components.Items
       // --- Fetch defaults from API (cached — only call once per connection name) ---
       if (name != _lastFetchedName)
       {
-        _lastFetchedName = name;
-        // The method returns the object passed in, so this cache entry is the same object that is
-        // output.
-        _lastFetchedData = APIConnection.Instance.GetConnectionDataByName(dataHolder);
+        // A record of its own is filled, so the cache holds the database value and not the
+        // user's override.
+        _lastFetchedData = APIConnection.Instance.GetConnectionDataByName(new SingleConnection { Name = name });
 
         if (_lastFetchedData == null)
         {
           AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Connection '{name}' not found in database, skipping");
           return;
         }
+        // The name is cached only once its lookup succeeded, so a name not found is looked up
+        // again.
+        _lastFetchedName = name;
       }
-      else
-      {
-        dataHolder.Amount = amount;
-        // Later solves for the same name reuse the cached weight factor rather than calling the
-        // API again.
-        dataHolder.WeightFactor = weightFactor ?? _lastFetchedData.WeightFactor;
-      }
+      dataHolder.Amount = amount;
+      // Every solve takes the cached weight factor unless the user gives one; later solves for the
+      // same name do not call the API again.
+      dataHolder.WeightFactor = weightFactor ?? _lastFetchedData.WeightFactor;
 
       // --- Output ---
 

@@ -24,7 +24,7 @@ namespace KPIsDashboardPlugin.Components.Items
     // Cache to avoid re-fetching all defaults on every solve
     string _lastFetchedName = null;
     /// <summary>
-    /// This holds the object that was output on the first fetch, and later solves read its
+    /// This holds the database record of the last fetched name, and every solve reads its
     /// HourlyWage.
     /// </summary>
     SingleJob _lastFetchedData = null;
@@ -183,23 +183,23 @@ namespace KPIsDashboardPlugin.Components.Items
       // --- Fetch defaults from API (cached — only call once per job name) ---
       if (name != _lastFetchedName)
       {
-        _lastFetchedName = name;
-        // The method returns the object passed in, so this cache entry is the same object that is
-        // output.
-        _lastFetchedData = APIConnection.Instance.GetJobDataByName(dataHolder);
+        // A record of its own is filled, so the cache holds the database wage and not the user's
+        // override.
+        _lastFetchedData = APIConnection.Instance.GetJobDataByName(new SingleJob { Name = name });
 
         if (_lastFetchedData == null)
         {
           AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Job '{name}' not found in database, skipping");
           return;
         }
+        // The name is cached only once its lookup succeeded, so a name not found is looked up
+        // again.
+        _lastFetchedName = name;
       }
-      else
-      {
-        dataHolder.WorkHours = WorkHours;
-        // Later solves for the same name reuse the cached wage rather than calling the API again.
-        dataHolder.HourlyWage = HourlyWage ?? _lastFetchedData.HourlyWage;
-      }
+      dataHolder.WorkHours = WorkHours;
+      // Every solve takes the cached wage unless the user gives one; later solves for the same name
+      // do not call the API again.
+      dataHolder.HourlyWage = HourlyWage ?? _lastFetchedData.HourlyWage;
 
       // --- Output ---
 

@@ -237,10 +237,9 @@ namespace KPIsDashboardPlugin.Components.Items
 
             if (material != _lastFetchedName || _lastFetchedData == null)
             {
-                _lastFetchedName = material;
-                // A failed lookup stores null, so the next solve tries the database again instead
-                // of reusing a failed result.
-                _lastFetchedData = APIConnection.Instance.GetMaterialDataByName(mat);
+                // A record of its own is filled, so the cache holds the database values and not
+                // the user's overrides.
+                _lastFetchedData = APIConnection.Instance.GetMaterialDataByName(new SingleMaterial { Name = material });
 
 
                 if (_lastFetchedData == null)
@@ -248,21 +247,20 @@ namespace KPIsDashboardPlugin.Components.Items
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Material '{material}' not found in database, skipping");
                     return;
                 }
+                // A failed lookup throws before the name is cached, so the next solve tries the
+                // database again instead of reusing another name's result.
+                _lastFetchedName = material;
             }
 
-            else
-            {
-                // dont fetch on changed - use cache
-                // Overwrite all values that arent from the user
-                mat.Density = _lastFetchedData.Density.GetValueOrDefault();
-                // A user override wins over the cached value; for example, a cost override of 2.5
-                // is used even if the database has 3.0.
-                mat.EcocostPerKg = ecocost ?? _lastFetchedData.EcocostPerKg;
-                mat.EmissionPerKg = emission ?? _lastFetchedData.EmissionPerKg;
-                mat.CostPerKg = cost ?? _lastFetchedData.CostPerKg;
-                mat.DisposalCost = disposal ?? _lastFetchedData.DisposalCost;
-
-            }
+            // dont fetch on changed - use cache
+            // Overwrite all values that arent from the user
+            mat.Density = _lastFetchedData.Density.GetValueOrDefault();
+            // A user override wins over the cached value; for example, a cost override of 2.5
+            // is used even if the database has 3.0.
+            mat.EcocostPerKg = ecocost ?? _lastFetchedData.EcocostPerKg;
+            mat.EmissionPerKg = emission ?? _lastFetchedData.EmissionPerKg;
+            mat.CostPerKg = cost ?? _lastFetchedData.CostPerKg;
+            mat.DisposalCost = disposal ?? _lastFetchedData.DisposalCost;
 
             // output the data
             DA.SetData(0, mat);

@@ -179,10 +179,9 @@ namespace KPIsDashboardPlugin.Components.Items
 
             if (tool != _lastFetchedName || _lastFetchedData == null)
             {
-                _lastFetchedName = tool;
-                // A failed lookup stores null, so the next solve tries the database again instead
-                // of reusing a failed result.
-                _lastFetchedData = APIConnection.Instance.GetToolsAndMachinesByName(tolms);
+                // A record of its own is filled, so the cache holds the database values and not
+                // the user's overrides.
+                _lastFetchedData = APIConnection.Instance.GetToolsAndMachinesByName(new SingleTool { Name = tool });
 
 
                 if (_lastFetchedData == null)
@@ -190,26 +189,25 @@ namespace KPIsDashboardPlugin.Components.Items
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Tool '{tool}' not found in database, skipping");
                     return;
                 }
+                // A failed lookup throws before the name is cached, so the next solve tries the
+                // database again instead of reusing another name's result.
+                _lastFetchedName = tool;
             }
 
-            else
-            {
-                // dont fetch on changed - use cache
-                // Overwrite all values that arent from the user
-                tolms.HoursUsed = time;
-                // Each field uses the user value when it is given and the cached database value
-                // otherwise; for example, a price override of 500 replaces the stored price.
-                tolms.Price = price ?? _lastFetchedData.Price;
-                tolms.MaxCurrentInAwp = maxCurrent ?? _lastFetchedData.MaxCurrentInAwp;
-                tolms.Voltage = voltage ?? _lastFetchedData.Voltage;
-                tolms.PowerInWatt = power ?? _lastFetchedData.PowerInWatt;
-                tolms.DepreciationInYears = depreciation ?? _lastFetchedData.DepreciationInYears;
-                tolms.MaintenanceCostsPerYear = maintenance ?? _lastFetchedData.MaintenanceCostsPerYear;
-                tolms.HoursOfOperationPerYear = operation ?? _lastFetchedData.HoursOfOperationPerYear;
-                tolms.Capex = capex ?? _lastFetchedData.Capex;
-                tolms.Opex = opex ?? _lastFetchedData.Opex;
-
-            }
+            // dont fetch on changed - use cache
+            // Overwrite all values that arent from the user
+            tolms.HoursUsed = time;
+            // Each field uses the user value when it is given and the cached database value
+            // otherwise; for example, a price override of 500 replaces the stored price.
+            tolms.Price = price ?? _lastFetchedData.Price;
+            tolms.MaxCurrentInAwp = maxCurrent ?? _lastFetchedData.MaxCurrentInAwp;
+            tolms.Voltage = voltage ?? _lastFetchedData.Voltage;
+            tolms.PowerInWatt = power ?? _lastFetchedData.PowerInWatt;
+            tolms.DepreciationInYears = depreciation ?? _lastFetchedData.DepreciationInYears;
+            tolms.MaintenanceCostsPerYear = maintenance ?? _lastFetchedData.MaintenanceCostsPerYear;
+            tolms.HoursOfOperationPerYear = operation ?? _lastFetchedData.HoursOfOperationPerYear;
+            tolms.Capex = capex ?? _lastFetchedData.Capex;
+            tolms.Opex = opex ?? _lastFetchedData.Opex;
 
             // output the data
             DA.SetData(0, tolms);

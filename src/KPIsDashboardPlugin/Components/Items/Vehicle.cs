@@ -178,10 +178,9 @@ namespace KPIsDashboardPlugin.Components.Items
 
             if (vehicle != _lastFetchedName || _lastFetchedData == null)
             {
-                _lastFetchedName = vehicle;
-                // A failed lookup stores null, so the next solve tries the database again instead
-                // of reusing a failed result.
-                _lastFetchedData = APIConnection.Instance.GetVehicleDataByName(vcle);
+                // A record of its own is filled, so the cache holds the database values and not
+                // the user's overrides.
+                _lastFetchedData = APIConnection.Instance.GetVehicleDataByName(new SingleVehicle { Name = vehicle });
 
 
                 if (_lastFetchedData == null)
@@ -189,19 +188,18 @@ namespace KPIsDashboardPlugin.Components.Items
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Vehicle '{vehicle}' not found in database, skipping");
                     return;
                 }
+                // A failed lookup throws before the name is cached, so the next solve tries the
+                // database again instead of reusing another name's result.
+                _lastFetchedName = vehicle;
             }
 
-            else
-            {
-                // dont fetch on changed - use cache
-                // Overwrite all values that arent from the user
-                vcle.DistanceDriven = distance;
-                // A user override wins over the cached value; for example, a cost of 0.8 per km
-                // replaces the stored figure.
-                vcle.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
-                vcle.EmissionPerKm = emission ?? _lastFetchedData.EmissionPerKm;
-
-            }
+            // dont fetch on changed - use cache
+            // Overwrite all values that arent from the user
+            vcle.DistanceDriven = distance;
+            // A user override wins over the cached value; for example, a cost of 0.8 per km
+            // replaces the stored figure.
+            vcle.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
+            vcle.EmissionPerKm = emission ?? _lastFetchedData.EmissionPerKm;
 
             // output the data
             DA.SetData(0, vcle);
