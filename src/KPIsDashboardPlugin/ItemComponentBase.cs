@@ -53,7 +53,7 @@ namespace KPIsDashboardPlugin
 
                 // Optional inputs are appended after the mandatory ones, in OptionalParams order.
                 for (int i = 0; i < OptionalParams.Length; i++)
-                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, MandatoryParamCount + i));
             }
             else
             {
@@ -74,15 +74,16 @@ namespace KPIsDashboardPlugin
         }
 
         /// <summary>
-        /// Creates a number parameter for the given label list index.
+        /// Creates a number parameter for the given input index; the optional inputs follow the
+        /// mandatory ones, in OptionalParams order.
         /// </summary>
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
             var param = new Param_Number
             {
-                Name        = OptionalParams[index].Label,
-                NickName    = OptionalParams[index].NickName,
-                Description = OptionalParams[index].Description
+                Name        = OptionalParams[index - MandatoryParamCount].Label,
+                NickName    = OptionalParams[index - MandatoryParamCount].NickName,
+                Description = OptionalParams[index - MandatoryParamCount].Description
             };
             param.Access   = GH_ParamAccess.item;
             // Optional, so an unconnected input does not stop the solve.

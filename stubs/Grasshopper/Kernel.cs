@@ -299,10 +299,24 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        /// <summary>After reading, the host restores a variable-parameter component's inputs.</summary>
+        /// <summary>The host saves how many inputs the component has.</summary>
+        public override bool Write(GH_IWriter writer)
+        {
+            ((GH_LooseChunk)writer).InputCount = Params.Input.Count;
+            return true;
+        }
+
+        /// <summary>
+        /// After reading, the host rebuilds a variable-parameter component's saved inputs past its
+        /// registered ones, asking CreateParameter for each with its insertion index, then lets the
+        /// component tidy them.
+        /// </summary>
         public override bool Read(GH_IReader reader)
         {
-            (this as IGH_VariableParameterComponent)?.VariableParameterMaintenance();
+            if (!(this is IGH_VariableParameterComponent variable)) return true;
+            for (int i = Params.Input.Count; i < ((GH_LooseChunk)reader).InputCount; i++)
+                Params.RegisterInputParam(variable.CreateParameter(GH_ParameterSide.Input, i));
+            variable.VariableParameterMaintenance();
             return true;
         }
 

@@ -18,6 +18,8 @@ namespace GH_IO.Serialization
     public class GH_LooseChunk : GH_IWriter, GH_IReader
     {
         readonly Dictionary<string, object> items = new Dictionary<string, object>();
+        /// <summary>The saved component's input count, which the host writes and reads.</summary>
+        internal int InputCount;
         public void SetBoolean(string itemName, bool itemValue) => items[itemName] = itemValue;
         public bool ItemExists(string itemName) => items.ContainsKey(itemName);
         public bool GetBoolean(string itemName) => (bool)items[itemName];

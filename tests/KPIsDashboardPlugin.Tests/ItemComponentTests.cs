@@ -68,19 +68,20 @@ namespace KPIsDashboardPlugin.Tests
             Assert.Equal(new double?[] { 500, 230 }, new[] { tool.Price, tool.Voltage });
         }
 
-        [Fact]
-        public void Write_then_read_restores_show_and_the_override_inputs()
+        // The host rebuilds the saved override inputs by their input positions, 5 to 9.
+        [Theory, InlineData(typeof(Material)), InlineData(typeof(Items.Material))]
+        public void Write_then_read_restores_show_and_the_override_inputs(Type type)
         {
-            var saved = new Material();
+            var saved = (GH_Component)Activator.CreateInstance(type);
             Click(saved, "Show Custom Options");
             var chunk = new GH_LooseChunk();
             saved.Write(chunk);
 
-            var reopened = new Material();
+            var reopened = (GH_Component)Activator.CreateInstance(type);
             reopened.Read(chunk);
 
-            Assert.True(reopened.Show);
-            Assert.Equal(10, reopened.Params.Input.Count);
+            Assert.True((bool)((dynamic)reopened).Show);
+            Assert.Equal(saved.Params.Input.Select(p => ((GH_Param)p).Name), reopened.Params.Input.Select(p => ((GH_Param)p).Name));
         }
 
         // The menu's Refresh and a document load both fetch the names again and keep the pick.

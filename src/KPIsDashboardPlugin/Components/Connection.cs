@@ -144,9 +144,9 @@ namespace KPIsDashboardPlugin.Components
         {
             var newParameter = new Param_Number()
             {
-                Name = _optionalParams[index].Name,
-                NickName = _optionalParams[index].NickName,
-                Description = _optionalParams[index].Description,
+                Name = _optionalParams[index - mandatoryParam].Name,
+                NickName = _optionalParams[index - mandatoryParam].NickName,
+                Description = _optionalParams[index - mandatoryParam].Description,
                 Access = GH_ParamAccess.item,
                 Optional = true
             };
@@ -183,7 +183,7 @@ namespace KPIsDashboardPlugin.Components
                 // added twice.
                 if (Params.Input.Count == requiredParams) return;
                 for (int i = 0; i < _optionalParams.Length; i++)
-                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, mandatoryParam + i));
             }
             else
             {

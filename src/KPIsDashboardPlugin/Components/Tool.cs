@@ -225,15 +225,15 @@ namespace KPIsDashboardPlugin.Components
         }
 
         /// <summary>
-        /// The index counts within _optionalParams, starting at 0, not at the component's input
-        /// index. Every created input is an optional single number.
+        /// The index is the component's input index, so _optionalParams is read from
+        /// mandatoryParam on. Every created input is an optional single number.
         /// </summary>
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
             Param_Number numParam = new Param_Number();
-            numParam.Name = _optionalParams[index].Name;
-            numParam.NickName = _optionalParams[index].nickName;
-            numParam.Description = _optionalParams[index].description;
+            numParam.Name = _optionalParams[index - mandatoryParam].Name;
+            numParam.NickName = _optionalParams[index - mandatoryParam].nickName;
+            numParam.Description = _optionalParams[index - mandatoryParam].description;
             numParam.Access = GH_ParamAccess.item;
             numParam.Optional = true;
             return numParam;
@@ -271,7 +271,7 @@ namespace KPIsDashboardPlugin.Components
                 // example after Read.
                 if (Params.Input.Count == total) return;
                 for (int i = 0; i < _optionalParams.Length; i++)
-                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, mandatoryParam + i));
             }
             else
             {

@@ -127,9 +127,9 @@ namespace KPIsDashboardPlugin.Components
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
             Param_Number numParam = new Param_Number();
-            numParam.Name = _optionalParams[index].Name;
-            numParam.NickName = _optionalParams[index].nickName;
-            numParam.Description = _optionalParams[index].description;
+            numParam.Name = _optionalParams[index - mandatoryParam].Name;
+            numParam.NickName = _optionalParams[index - mandatoryParam].nickName;
+            numParam.Description = _optionalParams[index - mandatoryParam].description;
             numParam.Access = GH_ParamAccess.item;
             numParam.Optional = true;
             return numParam;
@@ -166,7 +166,7 @@ namespace KPIsDashboardPlugin.Components
                 // Guard against registering the inputs twice when they are already there.
                 if (Params.Input.Count == total) return;
                 for (int i = 0; i < _optionalParams.Length; i++)
-                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, mandatoryParam + i));
             }
             else
             {

@@ -165,16 +165,16 @@ namespace KPIsDashboardPlugin.Items
         }
 
         /// <summary>
-        /// The index is taken directly into _optionalParams, so it must be in the range 0–4. The
-        /// side argument is ignored.
+        /// The index is the input index, 5–9, so _optionalParams is read at index - 5. The side
+        /// argument is ignored.
         /// </summary>
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
             var p = new Param_Number
             {
-                Name = _optionalParams[index].Name,
-                NickName = _optionalParams[index].NickName,
-                Description = _optionalParams[index].Description,
+                Name = _optionalParams[index - mandatoryParam].Name,
+                NickName = _optionalParams[index - mandatoryParam].NickName,
+                Description = _optionalParams[index - mandatoryParam].Description,
                 Access = GH_ParamAccess.item,
                 Optional = true
             };
@@ -220,7 +220,7 @@ namespace KPIsDashboardPlugin.Items
 
                 for (int i = 0; i < _optionalParams.Length; i++)
                 {
-                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, i));
+                    Params.RegisterInputParam(CreateParameter(GH_ParameterSide.Input, mandatoryParam + i));
                 }
             }
             else
