@@ -84,15 +84,20 @@ namespace KPIsDashboardPlugin.Tests
             Assert.Equal(saved.Params.Input.Select(p => ((GH_Param)p).Name), reopened.Params.Input.Select(p => ((GH_Param)p).Name));
         }
 
-        // The menu's Refresh and a document load both fetch the names again and keep the pick.
+        // The menu's Refresh and a document load both fetch the names again and keep the pick; a
+        // load refreshes the other version's lists too.
         [Theory, InlineData(true), InlineData(false)]
         public void Dropdown_fetches_the_names_again_and_keeps_the_pick(bool fromMenu)
         {
             var doc = NewDocument();
             var job = Place(doc, new Job());
+            var otherJob = Place(doc, new Components.Job());
+            var otherConnection = Place(doc, new Components.Connection());
             Pick(job, "Carpenter");
+            Pick(otherJob, "Carpenter");
 
-            File.WriteAllText(DataFile, Data.Replace("\"Carpenter\": [38]", "\"Welder\": [41], \"Carpenter\": [38]"));
+            File.WriteAllText(DataFile, Data.Replace("\"Carpenter\": [38]", "\"Welder\": [41], \"Carpenter\": [38]")
+                .Replace("\"Glue\": [0.2]", "\"Glue\": [0.2], \"Nail\": [0.5]"));
             try
             {
                 if (fromMenu) Click(Dropdown(job), "Refresh");
@@ -102,6 +107,10 @@ namespace KPIsDashboardPlugin.Tests
 
             Assert.Equal(new[] { "None", "Carpenter", "Welder" }, Dropdown(job).ListItems.Select(i => i.Name));
             Assert.Equal("Carpenter", Dropdown(job).SelectedItems.Single().Name);
+            if (fromMenu) return;
+            Assert.Equal(new[] { "None", "Carpenter", "Welder" }, Dropdown(otherJob).ListItems.Select(i => i.Name));
+            Assert.Equal("Carpenter", Dropdown(otherJob).SelectedItems.Single().Name);
+            Assert.Contains("Nail", Dropdown(otherConnection).ListItems.Select(i => i.Name));
         }
 
         [Fact]

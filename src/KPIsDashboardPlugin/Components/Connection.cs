@@ -92,9 +92,9 @@ namespace KPIsDashboardPlugin.Components
         public override void DocumentContextChanged(GH_Document document, GH_DocumentContext context)
         {
             base.DocumentContextChanged(document, context);
-            // On unload the attached value list is rebuilt from the current database names,
+            // On load the attached value list is rebuilt from the current database names,
             // keeping the prior selection where it still exists.
-            if (context == GH_DocumentContext.Unloaded)
+            if (context == GH_DocumentContext.Loaded)
             {
                 var valueList = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
                 if (valueList != null)

@@ -93,7 +93,7 @@ namespace KPIsDashboardPlugin.Components
         public override void DocumentContextChanged(GH_Document document, GH_DocumentContext context)
         {
             base.DocumentContextChanged(document, context);
-            if (context == GH_DocumentContext.Unloaded)
+            if (context == GH_DocumentContext.Loaded)
             {
                 var vr = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
                 if (vr != null) RefreshValueList(vr, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
