@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using KPIsDashboardPlugin.Components;
@@ -101,6 +102,23 @@ namespace KPIsDashboardPlugin.Tests
             Assert.Equal(new[] { "'EmissionPerKg' was null after DB lookup — check your database has this value." },
                 kpi.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Null(Output(kpi));
+        }
+
+        // A material record without Breps keeps its place in every per-material list: its manual
+        // weight of 300 kg at 10 % reused weighs in beside Oak's 700 kg at 50 %.
+        [Fact]
+        public void A_material_without_breps_keeps_its_place_in_the_material_kpis()
+        {
+            var doc = NewDocument();
+            var kpi = Place(doc, new KPICalculationComponent());
+            var noBreps = new SingleMaterial { Name = "Pine", ManualWeight = 300, ProductionWeight = 300, ReusedPercentage = 10,
+                EcocostPerKg = 0, EmissionPerKg = 0, CostPerKg = 0, DisposalCost = 0 };
+            var oak = new SingleMaterial { Name = "Oak", Breps = new List<Brep> { Brep.CreateFromBox(new BoundingBox(0, 0, 0, 1000, 1000, 1000)) },
+                Density = 700, ProductionWeight = 700, ReusedPercentage = 50, EcocostPerKg = 0, EmissionPerKg = 0, CostPerKg = 0, DisposalCost = 0 };
+            Set(kpi.Params.Input[0], noBreps, oak);
+            doc.NewSolution();
+
+            Assert.Equal((300 * 10 + 700 * 50) / 1000.0, (double)Output(kpi, 0), 9);
         }
 
         // The other version's Connection and Job components make the records the calculation reads.

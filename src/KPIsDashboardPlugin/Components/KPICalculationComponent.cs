@@ -110,16 +110,15 @@ namespace KPIsDashboardPlugin.Components
             List<double> materialWeights = new List<double>();
             if (hasMaterials)
             {
-                // Materials without Breps are skipped here but not in the other per-material
-                // lists, so indexes can shift between this list and those zipped or multiplied
-                // against it. A manual weight, when set, wins over density times valid Brep
-                // volume; the division by 1e9 converts the summed volume, e.g. 2e9 volume units at
-                // density 500 gives 1000. A null density or null result throws through Unwrap.
+                // Every material keeps its place, so this list stays aligned with the other
+                // per-material lists; one without Breps has no volume. A manual weight, when set,
+                // wins over density times valid Brep volume; the division by 1e9 converts the
+                // summed volume, e.g. 2e9 volume units at density 500 gives 1000. A null density
+                // or null result throws through Unwrap.
                 materialWeights = Unwrap(
                     materials
-                        .Where(m => m.Breps != null)
                         .Select(m => m.ManualWeight ?? (
-                            m.Density * m.Breps
+                            m.Density * (m.Breps ?? new List<Brep>())
                                 .Where(b => b != null && b.IsValid)
                                 .Sum(b => VolumeMassProperties.Compute(b)?.Volume ?? 0.0) / 1_000_000_000
                         )),
