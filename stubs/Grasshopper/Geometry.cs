@@ -1,5 +1,14 @@
-// Stand-in for Rhino.Geometry, not the real RhinoCommon: written from the plug-in's calls.
-// The only Brep this host makes is a box, and its volume is the box's.
+// Stand-in for RhinoCommon (Rhino.Geometry and RhinoApp), not the real RhinoCommon: written from
+// the plug-in's calls. The only Brep this host makes is a box, and its volume is the box's.
+namespace Rhino
+{
+    public static class RhinoApp
+    {
+        /// <summary>This host has no UI thread of its own, so the method runs at once.</summary>
+        public static void InvokeOnUiThread(System.Delegate method, params object[] args) => method.DynamicInvoke(args);
+    }
+}
+
 namespace Rhino.Geometry
 {
     public struct BoundingBox

@@ -49,6 +49,8 @@ namespace Grasshopper.Kernel
         public Bitmap Icon_24x24 => Icon;
 
         public void CreateAttributes() => Attributes = new GH_Attributes();
+        /// <summary>Asks the canvas to redraw the object; this host has no canvas.</summary>
+        public void OnDisplayExpired(bool redraw) { }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
         public virtual bool AppendMenuItems(ToolStripDropDown menu) => false;

@@ -192,7 +192,7 @@ namespace KPIsDashboardPlugin.Components
 
             // Rendering and file output run on a thread-pool task, so SolveInstance returns before
             // the image exists. Errors are caught inside the task and reported as runtime messages
-            // on the component, not thrown to Grasshopper.
+            // on the component from the host's UI thread, not thrown to Grasshopper.
             Task.Run(() =>
             {
                 try
@@ -504,8 +504,13 @@ namespace KPIsDashboardPlugin.Components
                 catch (Exception ex)
                 {
                     // Any failure while loading images, plotting, writing or opening the file ends
-                    // this run. The message is attached to the component as an error.
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.Message);
+                    // this run. The message is attached to the component as an error on the host's
+                    // UI thread, which then redraws the component so the error shows.
+                    Rhino.RhinoApp.InvokeOnUiThread((Action)(() =>
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.Message);
+                        OnDisplayExpired(true);
+                    }));
                 }
             });
         }
