@@ -202,8 +202,8 @@ namespace KPIsDashboardPlugin.Components
                     int width = 1150;
                     int height = 2230; 
 
-                    SKBitmap bitmap = new SKBitmap(width, height);
-                    SKCanvas canvas = new SKCanvas(bitmap);
+                    using SKBitmap bitmap = new SKBitmap(width, height);
+                    using SKCanvas canvas = new SKCanvas(bitmap);
                     canvas.Clear(SKColor.Parse(canvasBgColor));
 
                     //image locations
@@ -489,8 +489,8 @@ namespace KPIsDashboardPlugin.Components
                     string fullPath = Path.Combine(downloadsPath, "KPI_Dashboard.png");
 
                     // PNG is lossless, so the quality argument has no effect on the encoded bytes.
-                    var image = SKImage.FromBitmap(bitmap);
-                    var data = image.Encode(SKEncodedImageFormat.Png, 100);
+                    using var image = SKImage.FromBitmap(bitmap);
+                    using var data = image.Encode(SKEncodedImageFormat.Png, 100);
 
                     // The file is written to a fixed path, so each run replaces the previous
                     // report. It is then opened with the shell's default handler for .png files.
