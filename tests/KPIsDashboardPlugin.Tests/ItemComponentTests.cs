@@ -46,19 +46,20 @@ namespace KPIsDashboardPlugin.Tests
             var doc = NewDocument();
             var vehicle = Place(doc, new Vehicle());
             var job = Place(doc, new Job());
-            Click(vehicle, "Show Custom Options");
-            Click(job, "Show Custom Options");
-            Set(vehicle.Params.Input[2], 0.8);
-            Set(job.Params.Input[2], 50.0);
-            Pick(vehicle, "Van");
-            Pick(job, "Carpenter");
-            var record = (SingleVehicle)Output(vehicle);
-            Assert.Equal(new double?[] { 0.8, 0.21, 50 }, new[] { record.CostPerKm, record.EmissionPerKm, ((SingleJob)Output(job)).HourlyWage });
+            var connection = Place(doc, new Connection());
+            foreach (var (component, name) in new[] { (vehicle, "Van"), ((GH_Component)job, "Carpenter"), (connection, "Glue") })
+            {
+                Click(component, "Show Custom Options");
+                Set(component.Params.Input[2], 0.8);
+                Pick(component, name);
+            }
+            double?[] Values() => new[] { ((SingleVehicle)Output(vehicle)).CostPerKm, ((SingleVehicle)Output(vehicle)).EmissionPerKm,
+                ((SingleJob)Output(job)).HourlyWage, ((SingleConnection)Output(connection)).WeightFactor };
+            Assert.Equal(new double?[] { 0.8, 0.21, 0.8, 0.8 }, Values());
 
-            Click(vehicle, "Show Custom Options");
-            Click(job, "Show Custom Options");
+            foreach (var component in new GH_Component[] { vehicle, job, connection }) Click(component, "Show Custom Options");
             Assert.Equal(2, vehicle.Params.Input.Count);
-            Assert.Equal(new double?[] { 0.35, 38 }, new[] { ((SingleVehicle)Output(vehicle)).CostPerKm, ((SingleJob)Output(job)).HourlyWage });
+            Assert.Equal(new double?[] { 0.35, 0.21, 38, 0.2 }, Values());
         }
 
         [Fact]
@@ -130,7 +131,7 @@ namespace KPIsDashboardPlugin.Tests
         public void Unknown_name_is_the_clients_error_on_the_component()
         {
             var doc = NewDocument();
-            var components = new GH_Component[] { new Vehicle(), new Job(), new Components.Connection(), new Components.Job() };
+            var components = new GH_Component[] { new Vehicle(), new Job(), new Connection(), new Components.Connection(), new Components.Job() };
             foreach (var component in components) Place(doc, component);
             Pick(components[0], "Van");
             foreach (var component in components)
@@ -141,7 +142,7 @@ namespace KPIsDashboardPlugin.Tests
             doc.NewSolution();
             doc.NewSolution();
 
-            Assert.Equal(new[] { "vehicle", "job", "connection", "job" }.Select(kind => $"No {kind} found with name 'Truck'."),
+            Assert.Equal(new[] { "vehicle", "job", "connection", "connection", "job" }.Select(kind => $"No {kind} found with name 'Truck'."),
                 components.Select(c => c.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single()));
             Assert.All(components, c => Assert.Null(Output(c)));
         }
