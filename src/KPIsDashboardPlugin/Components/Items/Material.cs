@@ -252,7 +252,7 @@ namespace KPIsDashboardPlugin.Components.Items
                 _lastFetchedName = material;
             }
 
-            // dont fetch on changed - use cache
+            // every solve fills from the cache
             // Overwrite all values that arent from the user
             mat.Density = _lastFetchedData.Density.GetValueOrDefault();
             // A user override wins over the cached value; for example, a cost override of 2.5

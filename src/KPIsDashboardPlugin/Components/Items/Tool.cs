@@ -194,7 +194,7 @@ namespace KPIsDashboardPlugin.Components.Items
                 _lastFetchedName = tool;
             }
 
-            // dont fetch on changed - use cache
+            // every solve fills from the cache
             // Overwrite all values that arent from the user
             tolms.HoursUsed = time;
             // Each field uses the user value when it is given and the cached database value

@@ -193,7 +193,7 @@ namespace KPIsDashboardPlugin.Components.Items
                 _lastFetchedName = vehicle;
             }
 
-            // dont fetch on changed - use cache
+            // every solve fills from the cache
             // Overwrite all values that arent from the user
             vcle.DistanceDriven = distance;
             // A user override wins over the cached value; for example, a cost of 0.8 per km
