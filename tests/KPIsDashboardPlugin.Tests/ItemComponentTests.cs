@@ -47,7 +47,7 @@ namespace KPIsDashboardPlugin.Tests
             var vehicle = Place(doc, new Vehicle());
             var job = Place(doc, new Job());
             var connection = Place(doc, new Connection());
-            foreach (var (component, name) in new[] { (vehicle, "Van"), ((GH_Component)job, "Carpenter"), (connection, "Glue") })
+            foreach (var (component, name) in new (GH_Component, string)[] { (vehicle, "Van"), (job, "Carpenter"), (connection, "Glue") })
             {
                 Click(component, "Show Custom Options");
                 Set(component.Params.Input[2], 0.8);
