@@ -84,8 +84,8 @@ namespace KPIsDashboardPlugin.Components.Items
             new PointF(Attributes.Pivot.X - componentWidth, Attributes.Pivot.Y - 35f));
       }
 
-      var _amountParam = Params.Input[1];
-      if (_amountParam.Sources.Count == 0)
+      var _hoursParam = Params.Input[1];
+      if (_hoursParam.Sources.Count == 0)
       {
         // slider for hours worked
         var slider = new GH_NumberSlider();
@@ -102,7 +102,7 @@ namespace KPIsDashboardPlugin.Components.Items
         );
 
         document.AddObject(slider, false, int.MaxValue);
-        _amountParam.AddSource(slider);
+        _hoursParam.AddSource(slider);
       }
     }
 

@@ -162,7 +162,7 @@ namespace KPIsDashboardPlugin.Components.Items
             }
 
             // no cached values OR new tool selected - call api
-            var tolms = new SingleTool
+            var usedTool = new SingleTool
             {
                 Name = tool,
                 HoursUsed = time,
@@ -196,21 +196,21 @@ namespace KPIsDashboardPlugin.Components.Items
 
             // every solve fills from the cache
             // Overwrite all values that arent from the user
-            tolms.HoursUsed = time;
+            usedTool.HoursUsed = time;
             // Each field uses the user value when it is given and the cached database value
             // otherwise; for example, a price override of 500 replaces the stored price.
-            tolms.Price = price ?? _lastFetchedData.Price;
-            tolms.MaxCurrentInAwp = maxCurrent ?? _lastFetchedData.MaxCurrentInAwp;
-            tolms.Voltage = voltage ?? _lastFetchedData.Voltage;
-            tolms.PowerInWatt = power ?? _lastFetchedData.PowerInWatt;
-            tolms.DepreciationInYears = depreciation ?? _lastFetchedData.DepreciationInYears;
-            tolms.MaintenanceCostsPerYear = maintenance ?? _lastFetchedData.MaintenanceCostsPerYear;
-            tolms.HoursOfOperationPerYear = operation ?? _lastFetchedData.HoursOfOperationPerYear;
-            tolms.Capex = capex ?? _lastFetchedData.Capex;
-            tolms.Opex = opex ?? _lastFetchedData.Opex;
+            usedTool.Price = price ?? _lastFetchedData.Price;
+            usedTool.MaxCurrentInAwp = maxCurrent ?? _lastFetchedData.MaxCurrentInAwp;
+            usedTool.Voltage = voltage ?? _lastFetchedData.Voltage;
+            usedTool.PowerInWatt = power ?? _lastFetchedData.PowerInWatt;
+            usedTool.DepreciationInYears = depreciation ?? _lastFetchedData.DepreciationInYears;
+            usedTool.MaintenanceCostsPerYear = maintenance ?? _lastFetchedData.MaintenanceCostsPerYear;
+            usedTool.HoursOfOperationPerYear = operation ?? _lastFetchedData.HoursOfOperationPerYear;
+            usedTool.Capex = capex ?? _lastFetchedData.Capex;
+            usedTool.Opex = opex ?? _lastFetchedData.Opex;
 
             // output the data
-            DA.SetData(0, tolms);
+            DA.SetData(0, usedTool);
         }
 
 

@@ -168,7 +168,7 @@ namespace KPIsDashboardPlugin.Components.Items
             }
 
             // no cached values OR new vehicle selected - call api
-            var vcle = new SingleVehicle
+            var usedVehicle = new SingleVehicle
             {
                 Name = vehicle,
                 DistanceDriven = distance,
@@ -195,14 +195,14 @@ namespace KPIsDashboardPlugin.Components.Items
 
             // every solve fills from the cache
             // Overwrite all values that arent from the user
-            vcle.DistanceDriven = distance;
+            usedVehicle.DistanceDriven = distance;
             // A user override wins over the cached value; for example, a cost of 0.8 per km
             // replaces the stored figure.
-            vcle.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
-            vcle.EmissionPerKm = emission ?? _lastFetchedData.EmissionPerKm;
+            usedVehicle.CostPerKm = cost ?? _lastFetchedData.CostPerKm;
+            usedVehicle.EmissionPerKm = emission ?? _lastFetchedData.EmissionPerKm;
 
             // output the data
-            DA.SetData(0, vcle);
+            DA.SetData(0, usedVehicle);
         }
     }
 }
