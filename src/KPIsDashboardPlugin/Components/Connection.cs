@@ -107,36 +107,36 @@ namespace KPIsDashboardPlugin.Components
             base.AddedToDocument(document);
             int distance = 370;
 
-            var iparam1 = Params.Input[0];
+            var inputParam = Params.Input[0];
             // A source list is created only for an unconnected input, so reloading or pasting a
             // wired component adds no duplicate.
-            if (iparam1.Sources.Count == 0)
+            if (inputParam.Sources.Count == 0)
             {
-                var vSources = new GH_ValueList();
-                vSources.CreateAttributes();
+                var valueList = new GH_ValueList();
+                valueList.CreateAttributes();
                 // Placed to the left of the component and offset 22 upward so it does not overlap
                 // the amount slider.
-                vSources.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y - 22f);
-                document.AddObject(vSources, false);
-                iparam1.AddSource(vSources);
+                valueList.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y - 22f);
+                document.AddObject(valueList, false);
+                inputParam.AddSource(valueList);
 
-                var vr1 = iparam1.Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr1 != null) RefreshValueList(vr1, KPIsDashboardPlugin.APIConnection.Instance.GetConnectionNames());
+                var vl = inputParam.Sources.OfType<GH_ValueList>().FirstOrDefault();
+                if (vl != null) RefreshValueList(vl, KPIsDashboardPlugin.APIConnection.Instance.GetConnectionNames());
             }
 
-            var iparam2 = Params.Input[1];
-            if (iparam2.Sources.Count == 0)
+            var amountParam = Params.Input[1];
+            if (amountParam.Sources.Count == 0)
             {
-                var vDefaultValue = new GH_NumberSlider();
-                vDefaultValue.CreateAttributes();
+                var numberSlider = new GH_NumberSlider();
+                numberSlider.CreateAttributes();
                 // Default amount slider: whole numbers from 0 to 50, starting at 5.
-                vDefaultValue.Slider.Minimum = 0;
-                vDefaultValue.Slider.Maximum = 50;
-                vDefaultValue.SetSliderValue(5);
-                vDefaultValue.Slider.DecimalPlaces = 0;
-                vDefaultValue.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y);
-                document.AddObject(vDefaultValue, false);
-                iparam2.AddSource(vDefaultValue);
+                numberSlider.Slider.Minimum = 0;
+                numberSlider.Slider.Maximum = 50;
+                numberSlider.SetSliderValue(5);
+                numberSlider.Slider.DecimalPlaces = 0;
+                numberSlider.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y);
+                document.AddObject(numberSlider, false);
+                amountParam.AddSource(numberSlider);
             }
         }
 

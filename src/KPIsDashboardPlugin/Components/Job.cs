@@ -95,8 +95,8 @@ namespace KPIsDashboardPlugin.Components
             base.DocumentContextChanged(document, context);
             if (context == GH_DocumentContext.Loaded)
             {
-                var vr = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr != null) RefreshValueList(vr, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
+                var valueList = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
+                if (valueList != null) RefreshValueList(valueList, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
             }
         }
 
@@ -105,33 +105,33 @@ namespace KPIsDashboardPlugin.Components
             base.AddedToDocument(document);
             int distance = 370;
 
-            var iparam1 = Params.Input[0];
+            var inputParam = Params.Input[0];
             // Creates a default source only when nothing is connected, so existing wiring is kept.
-            if (iparam1.Sources.Count == 0)
+            if (inputParam.Sources.Count == 0)
             {
-                var vSources = new GH_ValueList();
-                vSources.CreateAttributes();
-                vSources.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y - 22f);
-                document.AddObject(vSources, false);
-                iparam1.AddSource(vSources);
+                var valueList = new GH_ValueList();
+                valueList.CreateAttributes();
+                valueList.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y - 22f);
+                document.AddObject(valueList, false);
+                inputParam.AddSource(valueList);
 
-                var vr1 = iparam1.Sources.OfType<GH_ValueList>().FirstOrDefault();
-                if (vr1 != null) RefreshValueList(vr1, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
+                var vl = inputParam.Sources.OfType<GH_ValueList>().FirstOrDefault();
+                if (vl != null) RefreshValueList(vl, KPIsDashboardPlugin.APIConnection.Instance.GetJobNames());
             }
 
-            var iparam2 = Params.Input[1];
-            if (iparam2.Sources.Count == 0)
+            var hoursParam = Params.Input[1];
+            if (hoursParam.Sources.Count == 0)
             {
-                var vDefaultValue = new GH_NumberSlider();
-                vDefaultValue.CreateAttributes();
+                var numberSlider = new GH_NumberSlider();
+                numberSlider.CreateAttributes();
                 // Default hours slider ranges from 0 to 100 in steps of 0.1, starting at 10.
-                vDefaultValue.Slider.Minimum = 0;
-                vDefaultValue.Slider.Maximum = 100;
-                vDefaultValue.SetSliderValue(10);
-                vDefaultValue.Slider.DecimalPlaces = 1;
-                vDefaultValue.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y);
-                document.AddObject(vDefaultValue, false);
-                iparam2.AddSource(vDefaultValue);
+                numberSlider.Slider.Minimum = 0;
+                numberSlider.Slider.Maximum = 100;
+                numberSlider.SetSliderValue(10);
+                numberSlider.Slider.DecimalPlaces = 1;
+                numberSlider.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - distance, Attributes.Pivot.Y);
+                document.AddObject(numberSlider, false);
+                hoursParam.AddSource(numberSlider);
             }
         }
 

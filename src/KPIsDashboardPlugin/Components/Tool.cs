@@ -101,7 +101,7 @@ namespace KPIsDashboardPlugin.Components
         public override void AddedToDocument(GH_Document document)
         {
             base.AddedToDocument(document);
-            int squareSize = 600;
+            int parameterWidth = 600;
 
             var inputParam = Params.Input[0];
             // A dropdown is only created when nothing is wired in, so existing connections are
@@ -110,9 +110,9 @@ namespace KPIsDashboardPlugin.Components
             {
                 var valueList = new GH_ValueList();
                 valueList.CreateAttributes();
-                // The dropdown sits squareSize units to the left. The -22 offset places it above
-                // the slider, which is at the component's own height.
-                valueList.Attributes.Pivot = new PointF(Attributes.Pivot.X - squareSize, Attributes.Pivot.Y - 22);
+                // The dropdown sits parameterWidth units to the left. The -22 offset places it
+                // above the slider, which is at the component's own height.
+                valueList.Attributes.Pivot = new PointF(Attributes.Pivot.X - parameterWidth, Attributes.Pivot.Y - 22);
                 document.AddObject(valueList, false, int.MaxValue);
                 inputParam.AddSource(valueList);
                 var vl = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
@@ -129,7 +129,7 @@ namespace KPIsDashboardPlugin.Components
                 // The slider starts at 10 hours, inside its 0–200 range.
                 numberSlider.SetSliderValue(10);
                 numberSlider.Slider.DecimalPlaces = 1;
-                numberSlider.Attributes.Pivot = new PointF(Attributes.Pivot.X - squareSize, Attributes.Pivot.Y);
+                numberSlider.Attributes.Pivot = new PointF(Attributes.Pivot.X - parameterWidth, Attributes.Pivot.Y);
                 document.AddObject(numberSlider, false, int.MaxValue);
                 hoursParam.AddSource(numberSlider);
             }

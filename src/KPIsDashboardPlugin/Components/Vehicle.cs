@@ -91,7 +91,7 @@ namespace KPIsDashboardPlugin.Components
         public override void AddedToDocument(GH_Document document)
         {
             base.AddedToDocument(document);
-            int squareSize = 370;
+            int parameterWidth = 370;
 
             var inputParam = Params.Input[0];
             // A dropdown is only created when nothing is wired in, so existing connections are
@@ -101,15 +101,15 @@ namespace KPIsDashboardPlugin.Components
                 var valueList = new GH_ValueList();
                 valueList.CreateAttributes();
                 // The dropdown sits 370 units to the left and 22 above the slider.
-                valueList.Attributes.Pivot = new PointF(Attributes.Pivot.X - squareSize, Attributes.Pivot.Y - 22);
+                valueList.Attributes.Pivot = new PointF(Attributes.Pivot.X - parameterWidth, Attributes.Pivot.Y - 22);
                 document.AddObject(valueList, false, int.MaxValue);
                 inputParam.AddSource(valueList);
                 var vl = Params.Input[0].Sources.OfType<GH_ValueList>().FirstOrDefault();
                 if (vl != null) RefreshValueList(vl, APIConnection.Instance.GetVehicleNames());
             }
 
-            var hoursParam = Params.Input[1];
-            if (hoursParam.Sources.Count == 0)
+            var distanceParam = Params.Input[1];
+            if (distanceParam.Sources.Count == 0)
             {
                 var numberSlider = new GH_NumberSlider();
                 numberSlider.CreateAttributes();
@@ -118,9 +118,9 @@ namespace KPIsDashboardPlugin.Components
                 // The slider starts at 10 km, inside its 0–100 range.
                 numberSlider.SetSliderValue(10);
                 numberSlider.Slider.DecimalPlaces = 1;
-                numberSlider.Attributes.Pivot = new PointF(Attributes.Pivot.X - squareSize, Attributes.Pivot.Y);
+                numberSlider.Attributes.Pivot = new PointF(Attributes.Pivot.X - parameterWidth, Attributes.Pivot.Y);
                 document.AddObject(numberSlider, false, int.MaxValue);
-                hoursParam.AddSource(numberSlider);
+                distanceParam.AddSource(numberSlider);
             }
         }
 
