@@ -150,7 +150,7 @@ namespace KPIsDashboardPlugin.Components
             double recycledPercentageWeighted = hasMaterials ? PercentageCalc(materialWeights, recycledPercentages) : 0.0;
 
             // Connections
-            double D = hasConnections ? Circularity(
+            double circularityPotential = hasConnections ? Circularity(
                 connections.Select(c => c.Amount).ToList(),
                 Unwrap(connections.Select(c => c.WeightFactor), "WeightFactor")
             ) : 0.0;
@@ -159,14 +159,14 @@ namespace KPIsDashboardPlugin.Components
             double ecocost = hasMaterials ? Ecocost(
                 materialWeights,
                 reusedPercentages,
-                Unwrap(materials.Select(t => t.EcocostPerKg), "EcocostPerKg")
+                Unwrap(materials.Select(m => m.EcocostPerKg), "EcocostPerKg")
             ) : 0.0;
 
             // Total embodied emission over full material weights, unlike the reused-only impact
             // below.
-            double impact2 = hasMaterials ? Multiply(materialWeights, Unwrap(materials.Select(t => t.EmissionPerKg), "EmissionPerKg")) : 0.0;
+            double impact2 = hasMaterials ? Multiply(materialWeights, Unwrap(materials.Select(m => m.EmissionPerKg), "EmissionPerKg")) : 0.0;
 
-            double I = 0.0;
+            double emissions = 0.0;
             if (hasMaterials || hasVehicles)
             {
                 // Only the reused share of each material's weight counts towards this impact.
@@ -175,18 +175,18 @@ namespace KPIsDashboardPlugin.Components
                 // total production weight, e.g. 100 km at 0.2 per km with 50 in product gives
                 // 1000.
                 double vehicleEmissions = hasVehicles
-                    ? Multiply(vehicles.Select(m => m.DistanceDriven).ToList(),
-                               Unwrap(vehicles.Select(m => m.EmissionPerKm), "EmissionPerKm")) * materialUsedInProduct.Sum()
+                    ? Multiply(vehicles.Select(v => v.DistanceDriven).ToList(),
+                               Unwrap(vehicles.Select(v => v.EmissionPerKm), "EmissionPerKm")) * materialUsedInProduct.Sum()
                     : 0.0;
-                I = impact1 + vehicleEmissions;
+                emissions = impact1 + vehicleEmissions;
             }
 
             // Jobs
-            double totalJobHours = hasJobs ? jobs.Sum(t => t.WorkHours) : 0.0;
+            double totalJobHours = hasJobs ? jobs.Sum(j => j.WorkHours) : 0.0;
 
             // Costs
-            double avoidedVirginCost = hasMaterials ? Multiply(reusedMaterialAmounts, Unwrap(materials.Select(t => t.CostPerKg), "CostPerKg")) : 0.0;
-            double avoidedDisposalCost = hasMaterials ? Multiply(materialWeights, Unwrap(materials.Select(t => t.DisposalCost), "DisposalCost")) : 0.0;
+            double avoidedVirginCost = hasMaterials ? Multiply(reusedMaterialAmounts, Unwrap(materials.Select(m => m.CostPerKg), "CostPerKg")) : 0.0;
+            double avoidedDisposalCost = hasMaterials ? Multiply(materialWeights, Unwrap(materials.Select(m => m.DisposalCost), "DisposalCost")) : 0.0;
 
             double productionCost = 0.0;
             if (hasTools || hasVehicles || hasJobs)
@@ -198,10 +198,10 @@ namespace KPIsDashboardPlugin.Components
                       + Unwrap(tools.Select(t => t.Capex), "Capex").Sum()
                     : 0.0;
                 double vehicleCost = hasVehicles
-                    ? Multiply(vehicles.Select(t => t.DistanceDriven).ToList(), Unwrap(vehicles.Select(t => t.CostPerKm), "CostPerKm"))
+                    ? Multiply(vehicles.Select(v => v.DistanceDriven).ToList(), Unwrap(vehicles.Select(v => v.CostPerKm), "CostPerKm"))
                     : 0.0;
                 double jobCost = hasJobs
-                    ? Multiply(jobs.Select(t => t.WorkHours).ToList(), Unwrap(jobs.Select(t => t.HourlyWage), "HourlyWage"))
+                    ? Multiply(jobs.Select(j => j.WorkHours).ToList(), Unwrap(jobs.Select(j => j.HourlyWage), "HourlyWage"))
                     : 0.0;
                 productionCost = toolCost + vehicleCost + jobCost;
             }
@@ -210,10 +210,10 @@ namespace KPIsDashboardPlugin.Components
             DA.SetData((int)Output.ReusedPct, reusedPercentageWeighted);
             DA.SetData((int)Output.MaterialWasted, materialWasted);
             DA.SetData((int)Output.RecycledPct, recycledPercentageWeighted);
-            DA.SetData((int)Output.Circularity, D);
+            DA.SetData((int)Output.Circularity, circularityPotential);
             DA.SetData((int)Output.Impact1, ecocost);
             DA.SetData((int)Output.Impact2, impact2);
-            DA.SetData((int)Output.Emissions, I);
+            DA.SetData((int)Output.Emissions, emissions);
             DA.SetData((int)Output.Jobs, totalJobHours);
             DA.SetData((int)Output.AvoidedVirgin, avoidedVirginCost);
             DA.SetData((int)Output.AvoidedDisposal, avoidedDisposalCost);
