@@ -50,8 +50,7 @@ namespace KPIsDashboardPlugin.Components
             get
             {
                 // fetch image from directory
-                string imgPath = Path.Combine(imgDir, "Connection.png");
-                return new System.Drawing.Bitmap(imgPath);
+                return new System.Drawing.Bitmap(Path.Combine(imgDir, "Connection.png"));
             }
         }
 
@@ -142,7 +141,7 @@ namespace KPIsDashboardPlugin.Components
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
-            var newParameter = new Param_Number()
+            return new Param_Number()
             {
                 Name = _optionalParams[index - mandatoryParam].Name,
                 NickName = _optionalParams[index - mandatoryParam].NickName,
@@ -150,7 +149,6 @@ namespace KPIsDashboardPlugin.Components
                 Access = GH_ParamAccess.item,
                 Optional = true
             };
-            return newParameter;
         }
 
         protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)

@@ -52,8 +52,7 @@ namespace KPIsDashboardPlugin.Components
             get
             {
                 // fetch image from directory
-                string imgPath = Path.Combine(imgDir, "Job.png");
-                return new System.Drawing.Bitmap(imgPath);
+                return new System.Drawing.Bitmap(Path.Combine(imgDir, "Job.png"));
             }
         }
 
@@ -137,7 +136,7 @@ namespace KPIsDashboardPlugin.Components
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
-            var newParameter = new Param_Number()
+            return new Param_Number()
             {
                 Name = _optionalParams[index - mandatoryParam].Name,
                 NickName = _optionalParams[index - mandatoryParam].NickName,
@@ -145,7 +144,6 @@ namespace KPIsDashboardPlugin.Components
                 Access = GH_ParamAccess.item,
                 Optional = true
             };
-            return newParameter;
         }
 
         protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)

@@ -29,8 +29,7 @@ namespace KPIsDashboardPlugin.Components
         protected override System.Drawing.Bitmap Icon {
             get {
                 // fetch image from directory
-                string imgPath = Path.Combine(imgDir, "Maintenance.png");
-                return new System.Drawing.Bitmap(imgPath);
+                return new System.Drawing.Bitmap(Path.Combine(imgDir, "Maintenance.png"));
             }
         }
 

@@ -170,7 +170,7 @@ namespace KPIsDashboardPlugin.Items
         /// </summary>
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
-            var p = new Param_Number
+            return new Param_Number
             {
                 Name = _optionalParams[index - mandatoryParam].Name,
                 NickName = _optionalParams[index - mandatoryParam].NickName,
@@ -178,7 +178,6 @@ namespace KPIsDashboardPlugin.Items
                 Access = GH_ParamAccess.item,
                 Optional = true
             };
-            return p;
         }
 
         protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
