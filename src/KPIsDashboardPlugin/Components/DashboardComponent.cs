@@ -84,7 +84,7 @@ namespace KPIsDashboardPlugin.Components
             percentFont  = new SKFont { Typeface = typefaces[0], Size = fontLarge };
             centerFont   = new SKFont { Typeface = typefaces[1], Size = fontSmall };
             smallFont    = new SKFont { Typeface = typefaces[0], Size = fontSmall }; //sub text
-            kpi3font     = new SKFont { Typeface = typefaces[2], Size = 16 };
+            kpi3font     = new SKFont { Typeface = typefaces[2], Size = fontLabel };
             kpi3fontNumber     = new SKFont { Typeface = typefaces[2], Size = 20 };
 
 
@@ -110,7 +110,7 @@ namespace KPIsDashboardPlugin.Components
             pManager.AddNumberParameter("KPI 9.1 Production costs", "KPI_9.1", "Total production cost", GH_ParamAccess.item);
             pManager.AddNumberParameter("KPI 9.2 Maintenance costs", "KPI_9.2", "Annual maintenance cost", GH_ParamAccess.item);
 
-            // Index 0, the Generate toggle, stays required, so SolveInstance returns early until
+            // Index 0, the Generate input, stays required, so SolveInstance returns early until
             // it gets a value. All KPI inputs from index 1 on are optional, and a missing one
             // keeps its 0.0 default.
             for (int i = 1; i < Params.Input.Count; i++)
@@ -126,21 +126,21 @@ namespace KPIsDashboardPlugin.Components
         {
             base.AddedToDocument(document);
 
-            var toggleParam = Params.Input[0];
+            var generateParam = Params.Input[0];
             // The component adds its own button and KPI calculation component only when the
             // Generate input has no source yet. This check stops a second set of helper objects
             // from being created when the input is already wired.
-            if (toggleParam.Sources.Count > 0)
+            if (generateParam.Sources.Count > 0)
                 return;
 
-            var toggle = new GH_ButtonObject();
-            toggle.CreateAttributes();
+            var button = new GH_ButtonObject();
+            button.CreateAttributes();
             // The button and the KPI component are placed relative to this component's pivot. The
             // button goes 200 px left and 180 px up, and the calculator goes 200 px left and 10 px
             // down.
-            toggle.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - 200, Attributes.Pivot.Y - 180);
-            document.AddObject(toggle, false);
-            toggleParam.AddSource(toggle); 
+            button.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X - 200, Attributes.Pivot.Y - 180);
+            document.AddObject(button, false);
+            generateParam.AddSource(button); 
 
             var kpiComponent = new KPICalculationComponent();
             kpiComponent.CreateAttributes();
